@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -24,10 +25,13 @@ namespace SystemOptimizerV8.Tests
             SystemServices.CleanJunk();
             MakeFile(Path.Combine(Path.GetTempPath(), "a.tmp"), 1000);
             MakeFile(Path.Combine(Path.GetTempPath(), "cache", "deep", "b.tmp"), 2000);
+            string outside = MakeFile(Path.Combine(Home, "kept", "photo.jpg"), 5000);
+            Process.Start("ln", "-s \"" + Path.GetDirectoryName(outside) + "\" \"" + Path.Combine(Path.GetTempPath(), "link") + "\"").WaitForExit();
             Assert.Equal(3000, SystemServices.GetJunkSize());
             Assert.Equal(2, SystemServices.CleanJunk());
             Assert.Equal(0, SystemServices.GetJunkSize());
             Assert.False(Directory.Exists(Path.Combine(Path.GetTempPath(), "cache")));
+            Assert.True(File.Exists(outside));
         }
 
         [Fact]

@@ -69,6 +69,25 @@ namespace SystemOptimizerV8.Tests
         }
 
         [Fact]
+        public void ActiveLicenceUnlocksTheCardsAndShowsOnTheUpgradePage()
+        {
+            LicenseInfo licence = SystemServices.ActivateOffline("buyer@example.com", "KEY");
+            try
+            {
+                using (var form = new MainForm())
+                {
+                    var statuses = All(form).OfType<Label>().Where(l => l.Location.Y == 200).Select(l => l.Tag + ": " + l.Text).ToList();
+                    Assert.Contains("Startup Manager: Pending", statuses);
+                    Assert.DoesNotContain(statuses, s => s.EndsWith("Locked"));
+                    Call(form, "ShowUpgrade");
+                    Assert.Contains("PRO License Active", All(form).Select(c => c.Text));
+                    Assert.Contains(All(form), c => c.Text.Contains("Expires: " + licence.ExpiresAt.ToString("dd MMM yyyy")));
+                }
+            }
+            finally { File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SystemOptimizer", "license.json")); }
+        }
+
+        [Fact]
         public void CrashLogIsAppendedOnTheDesktop()
         {
             string desktop = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);

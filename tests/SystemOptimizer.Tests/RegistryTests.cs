@@ -20,7 +20,7 @@ namespace SystemOptimizerV8.Tests
             string gone = Path.Combine(Home, "apps", "gone.exe");
             using (RegistryKey cu = Registry.CurrentUser.CreateSubKey(Run))
             {
-                cu.SetValue("Working", "\"" + working + "\" --tray");
+                cu.SetValue("Working", working + " --tray");
                 cu.SetValue("Broken", gone + " --tray");
                 cu.SetValue("BareName", "ctfmon.exe");
             }
@@ -58,6 +58,7 @@ namespace SystemOptimizerV8.Tests
             StartupItem disabled = SystemServices.GetStartupItems().Single(i => i.Name == "Updater");
             Assert.False(disabled.Enabled);
             Assert.False(SystemServices.DisableStartup(item, out msg));
+            Assert.Equal(0, SystemServices.FullScan().StartupItems);
 
             Assert.True(SystemServices.EnableStartup(disabled, out msg));
             Assert.True(SystemServices.GetStartupItems().Single(i => i.Name == "Updater").Enabled);
