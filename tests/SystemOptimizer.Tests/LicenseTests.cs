@@ -11,8 +11,6 @@ namespace SystemOptimizerV8.Tests
 {
     public class LicenseTests : ScratchTest
     {
-        private static string LicenseFile { get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SystemOptimizer", "license.json"); } }
-
         [Fact]
         public void OfflineActivationIsSavedForAYearAndLoadedBack()
         {
@@ -49,6 +47,15 @@ namespace SystemOptimizerV8.Tests
             }
         }
 
+        private static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
         [Fact]
         public void OnlineActivationRefusesBlankFieldsAndReportsAnUnreachableServer()
         {
@@ -56,10 +63,7 @@ namespace SystemOptimizerV8.Tests
             Assert.False(SystemServices.ActivateOnlinePayhip("buyer@example.com", " ", out info, out msg));
             Assert.Equal("Enter email and license key.", msg);
 
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int closedPort = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int closedPort = FreePort();
             Environment.SetEnvironmentVariable("PAYHIP_API_URL", "http://127.0.0.1:" + closedPort + "/api");
             try
             {
@@ -73,10 +77,7 @@ namespace SystemOptimizerV8.Tests
         [Fact]
         public async Task OnlineActivationRefusesUnknownDisabledAndForeignKeys()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = FreePort();
             var server = new HttpListener();
             server.Prefixes.Add("http://127.0.0.1:" + port + "/");
             server.Start();

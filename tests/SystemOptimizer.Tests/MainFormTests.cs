@@ -84,7 +84,7 @@ namespace SystemOptimizerV8.Tests
                     Assert.Contains(All(form), c => c.Text.Contains("Expires: " + licence.ExpiresAt.ToString("dd MMM yyyy")));
                 }
             }
-            finally { File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SystemOptimizer", "license.json")); }
+            finally { File.Delete(LicenseFile); }
         }
 
         [Fact]

@@ -19,6 +19,8 @@ namespace SystemOptimizerV8.Tests
     {
         protected readonly string Home = Environment.GetEnvironmentVariable("HOME") ?? "";
 
+        protected static string LicenseFile { get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SystemOptimizer", "license.json"); } }
+
         protected ScratchTest()
         {
             string registry = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") ?? "";
