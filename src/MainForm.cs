@@ -160,7 +160,6 @@ AddWin("—", 1040, () => WindowState = FormWindowState.Minimized);
             progress = new ProgressBar { Location = new Point(35, 275), Size = new Size(240, 10), Visible = false };
             center.Controls.Add(progress);
             cleanAllButton = GreenButton("Clean All", 35, 295, 110, 34); cleanAllButton.Visible = false;
-            foreach(string t in new[]{"Junk Cleaner","System Cleaner","Privacy Cleaner","Registry Cleaner"}) MarkModuleDone(t);
             cleanAllButton.Click += (s, e) => CleanAll(); center.Controls.Add(cleanAllButton);
             reportButton = GreenButton("Report", 160, 295, 105, 34); reportButton.Visible = false;
             reportButton.Click += (s, e) => ReportService.Open(ReportService.CreateHtmlReport(lastSummary)); center.Controls.Add(reportButton);
@@ -312,19 +311,19 @@ AddWin("—", 1040, () => WindowState = FormWindowState.Minimized);
             {
                 if (list.SelectedItem is StartupItem item)
                 {
-                    string msg; if (item.Enabled) SystemServices.DisableStartup(item, out msg); else SystemServices.EnableStartup(item, out msg);
-                    st.Text = msg; st.ForeColor = Theme.Green; MarkModuleDone(name); Fill(name, list, st); return;
+                    string msg; bool ok = item.Enabled ? SystemServices.DisableStartup(item, out msg) : SystemServices.EnableStartup(item, out msg);
+                    Fill(name, list, st); st.Text = msg; st.ForeColor = ok ? Theme.Green : Theme.Orange; if (ok) MarkModuleDone(name); return;
                 }
                 Fill(name, list, st);
                 st.Text = "Select a startup item and click Enable / Disable. It turns green after a change."; st.ForeColor = Theme.Orange;
             }
             else if (name == "Large File Finder" && list.SelectedItem != null)
             {
-                string msg; SystemServices.DeleteLargeFileRow(list.SelectedItem.ToString(), out msg); st.Text = msg; st.ForeColor = Theme.Green; MarkModuleDone(name); Fill(name, list, st);
+                string msg; bool ok = SystemServices.DeleteLargeFileRow(list.SelectedItem.ToString(), out msg); Fill(name, list, st); st.Text = msg; st.ForeColor = ok ? Theme.Green : Theme.Orange; if (ok) MarkModuleDone(name);
             }
             else if (name == "Uninstaller" && list.SelectedItem is InstalledApp app)
             {
-                string msg; SystemServices.RunUninstaller(app, out msg); st.Text = msg; st.ForeColor = Theme.Green; MarkModuleDone(name);
+                string msg; bool ok = SystemServices.RunUninstaller(app, out msg); st.Text = msg; st.ForeColor = ok ? Theme.Green : Theme.Orange; if (ok) MarkModuleDone(name);
             }
             else if (name == "Duplicate Finder")
             {

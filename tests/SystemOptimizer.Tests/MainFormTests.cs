@@ -77,8 +77,9 @@ namespace SystemOptimizerV8.Tests
                 using (var form = new MainForm())
                 {
                     var statuses = All(form).OfType<Label>().Where(l => l.Location.Y == 200).Select(l => l.Tag + ": " + l.Text).ToList();
-                    Assert.Contains("Startup Manager: Pending", statuses);
-                    Assert.DoesNotContain(statuses, s => s.EndsWith("Locked"));
+                    // Nothing was cleaned yet: every card, the four cleaners too, waits.
+                    Assert.Equal(9, statuses.Count);
+                    Assert.All(statuses, s => Assert.EndsWith(": Pending", s));
                     Call(form, "ShowUpgrade");
                     Assert.Contains("PRO License Active", All(form).Select(c => c.Text));
                     Assert.Contains(All(form), c => c.Text.Contains("Expires: " + licence.ExpiresAt.ToString("dd MMM yyyy")));
