@@ -1,7 +1,4 @@
 using System;
-using System.Drawing.Drawing2D;
-using System.Windows.Forms;
-using System.Web.Script.Serialization;
 
 namespace SystemOptimizerV8
 {

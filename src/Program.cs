@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using System.Diagnostics;
-using System.Drawing.Drawing2D;
 using System.Windows.Forms;
-using System.Web.Script.Serialization;
 using System.Text;
 
 namespace SystemOptimizerV8
