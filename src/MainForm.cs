@@ -235,7 +235,7 @@ AddWin("—", 1040, () => WindowState = FormWindowState.Minimized);
         private void MarkModuleDone(string name)
         {
             if(!IsProActive()) return;
-            if(!moduleDone.ContainsKey(name)) moduleDone[name]=true; else moduleDone[name]=true;
+            moduleDone[name]=true;
             if(dashboardCardStatus.ContainsKey(name)){ dashboardCardStatus[name].Text="Cleaned"; dashboardCardStatus[name].ForeColor=Theme.Green; }
         }
 
